@@ -315,8 +315,8 @@ file names and they can contain wildcards (* and ?) to select multiple files.
             bool added = false;
             // Without '*' or '?', the name is added only if that exact file exists. With a
             // wildcard, the directory part must be literal and the pattern may appear only in the
-            // final name segment, which goes to Directory.GetFiles. A pattern matching nothing
-            // gives false, just like a missing file.
+            // final name segment, which goes to Directory.GetFiles. A pattern matching nothing, or
+            // a directory part that does not exist, gives false, just like a missing file.
             int w = fileName.IndexOfAny(new[] { '*', '?' });
             if (w < 0)
             {
@@ -337,10 +337,13 @@ file names and they can contain wildcards (* and ?) to select multiple files.
                 {
                     path = Environment.CurrentDirectory;
                 }
-                foreach (string f in Directory.GetFiles(path, pathspec))
+                if (Directory.Exists(path))
                 {
-                    fileNames.Add(f);
-                    added = true;
+                    foreach (string f in Directory.GetFiles(path, pathspec))
+                    {
+                        fileNames.Add(f);
+                        added = true;
+                    }
                 }
             }
             return added;
@@ -445,15 +448,15 @@ file names and they can contain wildcards (* and ?) to select multiple files.
                             name = image.FileName;
                             resType = "Image     ";
                         }
-                        else if (resrc != null)
-                        {
-                            name = resrc.FileName;
-                            resType = "Deployable";
-                        }
                         else if (dasmb != null)
                         {
                             name = dasmb.FileName;
                             resType = "D.Assembly";
+                        }
+                        else if (resrc != null)
+                        {
+                            name = resrc.FileName;
+                            resType = "Deployable";
                         }
                         else if (asmbl != null)
                         {

@@ -125,6 +125,7 @@ namespace MPBUtil.Tests
         [InlineData("-List test.mpb extra")]
         [InlineData("-Create new.mpb -MPfolder res -Managementpacks packs/Test.App.xml")]
         [InlineData("-Create new.mpb -MPfolder packs")]
+        [InlineData("-Create new.mpb -MPfolder packs -Managementpacks nothere/*.xml")]
         public void CommandLineErrorsPrintTheUsage(string args)
         {
             var result = Run(null, args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
