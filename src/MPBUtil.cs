@@ -428,19 +428,19 @@ file names and they can contain wildcards (* and ?) to select multiple files.
                     {
                         string name = null;
                         string resType;
-                        var mper = mp.FindManagementPackElementByName(kv.Key);
-                        var image = mper as ManagementPackImage;
-                        var resrc = mper as ManagementPackDeployableResource;
-                        var dasmb = mper as ManagementPackDeployableAssemblyResource;
-                        var asmbl = mper as ManagementPackAssemblyResource;
-                        var resco = mper as ManagementPackResource;
+                        var element = mp.FindManagementPackElementByName(kv.Key);
+                        var image = element as ManagementPackImage;
+                        var deployable = element as ManagementPackDeployableResource;
+                        var deployableAssembly = element as ManagementPackDeployableAssemblyResource;
+                        var assembly = element as ManagementPackAssemblyResource;
+                        var resource = element as ManagementPackResource;
                         // The type tests start with the most specific resource types, so a derived
                         // resource is labelled by its own kind before the general Resource case
                         // can claim it. Labels are padded to ten characters to line up the
                         // columns.
-                        if (mper is ManagementPackReportResource repo)
+                        if (element is ManagementPackReportResource report)
                         {
-                            name = repo.FileName;
+                            name = report.FileName;
                             resType = "Report    ";
                         }
                         else if (image != null)
@@ -448,31 +448,31 @@ file names and they can contain wildcards (* and ?) to select multiple files.
                             name = image.FileName;
                             resType = "Image     ";
                         }
-                        else if (dasmb != null)
+                        else if (deployableAssembly != null)
                         {
-                            name = dasmb.FileName;
+                            name = deployableAssembly.FileName;
                             resType = "D.Assembly";
                         }
-                        else if (resrc != null)
+                        else if (deployable != null)
                         {
-                            name = resrc.FileName;
+                            name = deployable.FileName;
                             resType = "Deployable";
                         }
-                        else if (asmbl != null)
+                        else if (assembly != null)
                         {
-                            name = asmbl.FileName;
+                            name = assembly.FileName;
                             resType = "Assembly  ";
                         }
-                        else if (resco != null)
+                        else if (resource != null)
                         {
-                            name = resco.FileName;
+                            name = resource.FileName;
                             resType = "Resource  ";
                         }
                         else
                         {
                             // This branch is reached only when the element found is not a
                             // ManagementPackResource.
-                            resType = "*** " + mper.GetType().Name;
+                            resType = "*** " + element.GetType().Name;
                         }
                         if (!string.IsNullOrEmpty(name))
                         {
