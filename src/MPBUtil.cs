@@ -717,8 +717,8 @@ file names and they can contain wildcards (* and ?) to select multiple files.
             {
                 // The hint is added only when the name lacks the .mpb extension, compared without
                 // regard to case.
-                var pns = MpbFileName.EndsWith(".mpb", StringComparison.OrdinalIgnoreCase) ? "" : " Probably not an MPB file.";
-                Console.WriteLine($"Unable to open {MpbFileName}.{pns} Detail: {ex.Message}.");
+                var hint = MpbFileName.EndsWith(".mpb", StringComparison.OrdinalIgnoreCase) ? "" : " Probably not an MPB file.";
+                Console.WriteLine($"Unable to open {MpbFileName}.{hint} Detail: {ex.Message}.");
                 return null;
             }
 
