@@ -695,7 +695,7 @@ file names and they can contain wildcards (* and ?) to select multiple files.
 
             if (ResourceFileNames.Any())
             {
-                Console.WriteLine("The following resource file names were not referenced in any MP: " + string.Join(",", ResourceFileNames.ToArray()));
+                Console.WriteLine("The following resource file names were not referenced in any MP: " + string.Join(",", ResourceFileNames));
                 return Error.Unreferenced;
             }
 
